@@ -14,14 +14,15 @@ int Score(string row) => int.Parse(row.Split(':')[1]);
 
 app.Run(async context => {
 	var request = context.Request;
+	var path = request.Path.Value;
 	var form = request.HasFormContentType ? await request.ReadFormAsync() : null;
-	Console.WriteLine(request.Method + " " + request.Path + (form == null ? "" : " " + string.Join(" ", form.Select(f => f.Key + "=" + f.Value))));
+	Console.WriteLine(request.Method + " " + path + (form == null ? "" : " " + string.Join(" ", form.Select(f => f.Key + "=" + f.Value))));
 	string reply;
-	if (request.Path.Value.EndsWith("/getbest12.php")) {
+	if (path.EndsWith("/getbest12.php")) {
 		reply = Rows().Select(Score).DefaultIfEmpty(0).First().ToString();
-	} else if (request.Path.Value.EndsWith("/otapisteet2.php")) {
+	} else if (path.EndsWith("/otapisteet2.php")) {
 		reply = string.Join("|", Rows().Take(10));
-	} else if (request.Path.Value.EndsWith("/tallenna2.php") && form != null) {
+	} else if (path.EndsWith("/tallenna2.php") && form != null) {
 		int score = int.Parse(form["s"]);
 		var rows = Rows();
 		rows.Insert(rows.Count(row => Score(row) >= score),
