@@ -181,7 +181,7 @@ public class PixelCollision : MonoBehaviour
 	
 	
 	void Timer() {
-		timerText.text = FormatTime((int)Time.time);
+		timerText.text = FormatTime((int)Time.time-startupDelay);
 	}
 	
 	public string FormatTime(int t) {
@@ -365,6 +365,7 @@ public class PixelCollision : MonoBehaviour
 		
 		Color alphaMask = new Color(0.5f,0.5f,0.5f,1.0f);
 		Color32[] pix = clearTex.GetPixels32();
+		Destroy(clearTex);
 		for (int ix=0;ix<width;ix++) {
 				
 				for (int iy=0;iy<height;iy++) {
@@ -413,6 +414,8 @@ public class PixelCollision : MonoBehaviour
 	
 	public void StartReplayPlayback(string r) {
 		timerText.text = string.Empty;
+		Destroy(bgTex);
+		Destroy(playerTex);
 		InitTextures();
 		StartCoroutine(ShowReplay(r));
 	

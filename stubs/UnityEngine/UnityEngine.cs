@@ -111,6 +111,7 @@ namespace UnityEngine {
 		public void StopAllCoroutines() => Engine.routines.RemoveAll(r => r.owner == this);
 		public void InvokeRepeating(string method, float time, float repeatRate) => Engine.invokes.Add((this, method, Time.time + time, repeatRate));
 		public void CancelInvoke(string method) => Engine.invokes.RemoveAll(v => v.b == this && v.method == method);
+		public static void Destroy(Texture2D texture) => texture.raw = null;
 	}
 
 	public class Camera : Component {
@@ -139,7 +140,7 @@ namespace UnityEngine {
 
 	// pixels are kept as bytes r, g, b, a, row by row from the bottom
 	public class Texture2D : Texture {
-		byte[] raw;
+		internal byte[] raw;
 
 		public Texture2D(int width, int height, TextureFormat format = TextureFormat.ARGB32, bool mipmap = true) {
 			this.width = width;
