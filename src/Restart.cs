@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class Restart : MonoBehaviour {
 
-	public Restart() {
-	
-	}
-
 	public void RestartGame()
 	{
 		Application.LoadLevel(Application.loadedLevel);
