@@ -9,7 +9,7 @@ public class ScaleCamera : MonoBehaviour
 	
 	void Update ()
 	{
-		int targetHeight = Mathf.RoundToInt((float)targetWidth / (float)Screen.width * Screen.height);
+		int targetHeight = Mathf.RoundToInt((float)targetWidth / Screen.width * Screen.height);
 		camera.orthographicSize = targetHeight / pixelsToUnits / 2f;
 	}
 	
